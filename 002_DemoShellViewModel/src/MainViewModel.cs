@@ -3,6 +3,8 @@ using System.Linq;
 using DemoShell.Web.Services;
 using DBServer;
 using System.ServiceModel.DomainServices.Client;
+using System.ComponentModel;
+using ObservableCollections.Extensions;
 
 namespace DemoShell.ViewModel
 {
@@ -18,8 +20,20 @@ namespace DemoShell.ViewModel
     /// See http://www.galasoft.ch/mvvm
     /// </para>
     /// </summary>
-    public class MainViewModel : ViewModelBase
+    public class MainViewModel : ViewModelBase, INotifyPropertyChanging
     {
+        /// <summary>
+        /// MVVM Light 5.4.1.1 has no PropertyChanging, so the view model raises its own.
+        /// </summary>
+        public event PropertyChangingEventHandler PropertyChanging;
+
+        protected virtual void RaisePropertyChanging(string propertyName)
+        {
+            var handler = PropertyChanging;
+            if (handler != null)
+                handler(this, new PropertyChangingEventArgs(propertyName));
+        }
+
         DemoContext _context = new DemoContext();
 
         EntitySet<Person> _People = new EntitySet<Person>();

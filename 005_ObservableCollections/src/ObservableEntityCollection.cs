@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Linq;
 using System.ServiceModel.DomainServices.Client;
@@ -107,6 +108,30 @@ namespace ObservableCollections
                     _parent.MarkDirty();
                 }
             });
+        }
+
+        /// <summary>
+        /// Changes made through this collection (a view's add or delete) are kept as pending and
+        /// reach the source collection: additions always, removals only with pushDeleteOperations.
+        /// </summary>
+        private void ObservableEntityCollectionCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+        {
+            if (e.NewItems != null)
+                foreach (T item in e.NewItems)
+                {
+                    _addedItems.Add(item);
+                    if (!_isSingle)
+                        _entityCollection.Add(item);
+                    ObserveItemChanges(item);
+                }
+            if (e.OldItems != null)
+                foreach (T item in e.OldItems)
+                {
+                    _deletedItems.Add(item);
+                    if (_pushDeleteOperations && !_isSingle)
+                        _entityCollection.Remove(item);
+                }
+            _parent.MarkDirty();
         }
 
         private void EntityCollectionEntityRemoved(object sender, EntityCollectionChangedEventArgs<T> e)

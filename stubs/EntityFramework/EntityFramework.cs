@@ -312,7 +312,7 @@ namespace System.Data.Objects
                     this.Insert(entity);
                 foreach (var entity in pending.Where(e => e.State == EntityState.Modified))
                     this.Update(entity);
-                foreach (var entity in pending.Where(e => e.State == EntityState.Deleted).Reverse())
+                foreach (var entity in pending.Where(e => e.State == EntityState.Deleted))
                     this.Execute("DELETE FROM " + Mapping.Table(entity.GetType()) + " WHERE " + KeyColumn(entity) + " = @p0", Mapping.Key(entity.GetType()).GetValue(entity));
                 transaction.Commit();
             }
@@ -465,19 +465,28 @@ namespace System.Data.Objects
             get { return typeof(T); }
         }
 
+        /// <summary>
+        /// LINQ over the query runs in memory over its rows, read when it is enumerated.
+        /// </summary>
         public Expression Expression
         {
-            get { return Expression.Constant(this); }
+            get { return Expression.Constant(new EnumerableQuery<T>(this.Rows())); }
         }
 
         public IQueryProvider Provider
         {
-            get { return new EnumerableQuery<T>(this); }
+            get { return new EnumerableQuery<T>(this.Rows()); }
         }
 
         public IEnumerator<T> GetEnumerator()
         {
-            return this.Context.Query(typeof(T), this.includes).Cast<T>().GetEnumerator();
+            return this.Rows().GetEnumerator();
+        }
+
+        private IEnumerable<T> Rows()
+        {
+            foreach (var entity in this.Context.Query(typeof(T), this.includes))
+                yield return (T)(object)entity;
         }
 
         IEnumerator IEnumerable.GetEnumerator()

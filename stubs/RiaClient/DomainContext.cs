@@ -87,7 +87,7 @@ namespace System.ServiceModel.DomainServices.Client
 				return;
 			this.entities.Add(entity);
 			this.removed.Remove(entity);
-			this.Raise(this.EntityAdded, entity);
+			this.EntityAdded?.Invoke(this, new EntityCollectionChangedEventArgs<TEntity>(entity));
 			this.attachAction(entity);
 		}
 
@@ -96,18 +96,13 @@ namespace System.ServiceModel.DomainServices.Client
 			if (!this.Entities.Remove(entity))
 				return;
 			this.removed.Add(entity);
-			this.Raise(this.EntityRemoved, entity);
+			this.EntityRemoved?.Invoke(this, new EntityCollectionChangedEventArgs<TEntity>(entity));
 			this.detachAction(entity);
 		}
 
 		public IEnumerator<TEntity> GetEnumerator() => this.Entities.ToList().GetEnumerator();
 
 		IEnumerator IEnumerable.GetEnumerator() => this.GetEnumerator();
-
-		private void Raise(EventHandler<EntityCollectionChangedEventArgs<TEntity>> handler, TEntity entity)
-		{
-			handler?.Invoke(this, new EntityCollectionChangedEventArgs<TEntity>(entity));
-		}
 	}
 
 	/// <summary>
@@ -132,15 +127,13 @@ namespace System.ServiceModel.DomainServices.Client
 	{
 		internal EntityQuery(string queryName) => this.QueryName = queryName;
 
-		public string QueryName { get; private set; }
+		internal string QueryName { get; private set; }
 	}
 
 	public sealed class LoadOperation<TEntity> where TEntity : Entity
 	{
 		public IEnumerable<TEntity> Entities { get; internal set; }
 		public Exception Error { get; internal set; }
-		public bool IsComplete { get; internal set; }
-		public object UserState { get; internal set; }
 	}
 
 	public abstract class DomainContext
@@ -162,7 +155,7 @@ namespace System.ServiceModel.DomainServices.Client
 		/// </summary>
 		public LoadOperation<TEntity> Load<TEntity>(EntityQuery<TEntity> query, Action<LoadOperation<TEntity>> callback, object userState) where TEntity : Entity
 		{
-			var operation = new LoadOperation<TEntity> { UserState = userState };
+			var operation = new LoadOperation<TEntity>();
 			var container = this.EntityContainer;
 			ThreadPool.QueueUserWorkItem(_ =>
 			{
@@ -176,7 +169,6 @@ namespace System.ServiceModel.DomainServices.Client
 				{
 					operation.Error = e;
 				}
-				operation.IsComplete = true;
 				if (callback != null)
 					callback(operation);
 			});

@@ -19,13 +19,11 @@ namespace System.ServiceModel.DomainServices.Server
 	{
 		public ChangeSetEntry(int id, object entity, object originalEntity, DomainOperation operation)
 		{
-			this.Id = id;
 			this.Entity = entity;
 			this.OriginalEntity = originalEntity;
 			this.Operation = operation;
 		}
 
-		public int Id { get; private set; }
 		public object Entity { get; private set; }
 		public object OriginalEntity { get; private set; }
 		public DomainOperation Operation { get; private set; }

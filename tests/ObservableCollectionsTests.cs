@@ -92,10 +92,13 @@ namespace DemoShell.Tests
 			var parent = new Item();
 			var mirror = new ObservableEntityCollection<Contact>(person.Contacts, parent);
 			Assert.Equal(new[] { first }, mirror);
+			var notified = new List<string>();
+			mirror.CollectionChanged += (s, e) => notified.Add(e.Action.ToString());
 			var second = new Contact { Phone = "555-0102", Address = "2 Oak St" };
 			person.Contacts.Add(second);
 			person.Contacts.Remove(first);
 			Assert.Equal(new[] { second }, mirror);
+			Assert.Equal(new[] { "Add", "Remove" }, notified);
 			parent.ClearDirty();
 			second.Phone = "555-0103";
 			Assert.True(parent.IsEntityChanged);
@@ -144,13 +147,16 @@ namespace DemoShell.Tests
 		{
 			var set = new EntitySet<Item>();
 			var item = new Item { Name = "x", CurrentEntitySet = set };
+			var single = new Item { CurrentEntitySet = set };
 			set.Add(item);
+			set.Add(single);
 			var mirror = new ObservableEntityCollection<Item>(Item.Collection(item), new Item());
 			mirror.CurrentItems.Clear();
 			Assert.Single(mirror);
 			Assert.Contains("<Name>x</Name>", mirror.Serialize());
 			Assert.Contains("<Name>x</Name>", item.Serialize());
 			mirror.Reset();
+			new ObservableEntityCollection<Item>(single, new Item()).Reset();
 			Assert.Empty(set);
 		}
 

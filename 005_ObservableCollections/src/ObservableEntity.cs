@@ -24,8 +24,6 @@ namespace ObservableCollections
             _originalEntity = Entity = entity;
             // parent must not be null; it is used here and in every notification.
             _parent.ClearDirty();
-            if (entity != null)
-            _entity.PropertyChanged += ((s, e) => OnPropertyChanged(e.PropertyName));
         }
 
         public T Entity
@@ -36,9 +34,11 @@ namespace ObservableCollections
             }
             set
             {
+                if(_entity!=null)
+                _entity.PropertyChanged -= EntityPropertyChanged;
                 _entity = value;
                 if(_entity!=null)
-                _entity.PropertyChanged += ((s, e) => OnPropertyChanged(e.PropertyName));
+                _entity.PropertyChanged += EntityPropertyChanged;
                 OnPropertyChanged("Entity");
             }
         }
@@ -69,11 +69,18 @@ namespace ObservableCollections
         /// </summary>
         public void Undo()
         {
+            if(_entity!=null)
+                _entity.PropertyChanged -= EntityPropertyChanged;
             _entity = _originalEntity;
             // After Reset the original is null, and this call then has no effect.
             _originalEntity.Undo();
             if(_entity!=null)
-                _entity.PropertyChanged += ((s, e) => OnPropertyChanged(e.PropertyName));
+                _entity.PropertyChanged += EntityPropertyChanged;
+        }
+
+        private void EntityPropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            OnPropertyChanged(e.PropertyName);
         }
 
         /// <summary>

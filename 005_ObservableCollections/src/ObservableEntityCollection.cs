@@ -138,13 +138,16 @@ namespace ObservableCollections
         {
             {
                 // CheckDuplicateOnDelete runs while the entity is still in Items. Entities not
-                // held here are ignored.
+                // held here are ignored. The removal is raised to views, but is not taken for one
+                // made through this collection.
                 if (Items.Contains(e.Entity))
                 {
                     var duplicateAware = e.Entity as Interfaces.IDuplicateAwareEntity;
                     if (duplicateAware != null)
                         duplicateAware.CheckDuplicateOnDelete();
-                    Items.Remove(e.Entity);
+                    base.CollectionChanged -= ObservableEntityCollectionCollectionChanged;
+                    Remove(e.Entity);
+                    base.CollectionChanged += ObservableEntityCollectionCollectionChanged;
                 }
             }
         }
@@ -152,10 +155,13 @@ namespace ObservableCollections
         private void EntityCollectionEntityAdded(object sender, EntityCollectionChangedEventArgs<T> e)
         {
             // The guard stops an entity that is already held from being added and subscribed a
-            // second time.
+            // second time. The addition is raised to views, but is not taken for one made through
+            // this collection.
             if (!Items.Contains(e.Entity))
             {
-                Items.Add(e.Entity);
+                base.CollectionChanged -= ObservableEntityCollectionCollectionChanged;
+                Add(e.Entity);
+                base.CollectionChanged += ObservableEntityCollectionCollectionChanged;
                 ObserveItemChanges(e.Entity as Entity);
             }
         }
@@ -191,8 +197,8 @@ namespace ObservableCollections
         public void Reset()
         {
             // Iterates a copy, since detaching may change the source collection while it is being
-            // walked.
-            _entityCollection.ToList().ForEach(obj =>
+            // walked. Without a source collection (single-entity mode) the held items are detached.
+            ((IEnumerable<T>)_entityCollection ?? Items).ToList().ForEach(obj =>
                     {
                         var changeTrack = obj as Interfaces.IObservableEntity;
                         if (changeTrack != null)

@@ -66,8 +66,6 @@ namespace PrineRia
 			if (File.Exists(fullAssemblyPath))
 			{
 				var assembly = Assembly.LoadFrom(fullAssemblyPath);
-				AppDomain.CurrentDomain.Load(assembly.GetName
-					());
 				return assembly;
 			}
 			else
@@ -82,7 +80,6 @@ namespace PrineRia
 				if (openFileDialog.ShowDialog() == DialogResult.OK)
 				{
 					var assembly = Assembly.LoadFrom(openFileDialog.FileName);
-					AppDomain.CurrentDomain.Load(assembly.GetName());
 					return assembly;
 				}
 				// Null when the user cancels lets the runtime raise its usual load failure.

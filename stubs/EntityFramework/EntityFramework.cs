@@ -1,6 +1,6 @@
 // Stand-in for Entity Framework 4 (System.Data.Objects, System.Data.Objects.DataClasses,
 // System.Data.EntityClient, System.Data.EntityState). Mono's System.Data.Entity has only the SQL
-// Server provider, so this holds just the members that the model in 004_DBServer and the RIA server
+// Server provider, so this holds just the members that the model in DBServer.Web and the RIA server
 // stand-in call, and does their work against PostgreSQL through Npgsql. Table = the EdmEntityType
 // Name, column = the scalar property name, key = the EntityKeyProperty (a serial column).
 namespace System.Data

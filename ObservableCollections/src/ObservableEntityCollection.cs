@@ -90,7 +90,7 @@ namespace ObservableCollections
             if (e is Interfaces.IDuplicateAwareEntity)
             {
                 var duplicateAwareEntity = e as Interfaces.IDuplicateAwareEntity;
-                duplicateAwareEntity.DuplicateChanged += ((s, ent) =>
+                duplicateAwareEntity.DuplicateChanged += ((s, isDuplicate) =>
                 {
                     if (DuplicateChanged != null)
                         DuplicateChanged(this, IsDuplicates);
@@ -136,19 +136,17 @@ namespace ObservableCollections
 
         private void EntityCollectionEntityRemoved(object sender, EntityCollectionChangedEventArgs<T> e)
         {
+            // CheckDuplicateOnDelete runs while the entity is still in Items. Entities not held
+            // here are ignored. The removal is raised to views, but is not taken for one made
+            // through this collection.
+            if (Items.Contains(e.Entity))
             {
-                // CheckDuplicateOnDelete runs while the entity is still in Items. Entities not
-                // held here are ignored. The removal is raised to views, but is not taken for one
-                // made through this collection.
-                if (Items.Contains(e.Entity))
-                {
-                    var duplicateAware = e.Entity as Interfaces.IDuplicateAwareEntity;
-                    if (duplicateAware != null)
-                        duplicateAware.CheckDuplicateOnDelete();
-                    base.CollectionChanged -= ObservableEntityCollectionCollectionChanged;
-                    Remove(e.Entity);
-                    base.CollectionChanged += ObservableEntityCollectionCollectionChanged;
-                }
+                var duplicateAware = e.Entity as Interfaces.IDuplicateAwareEntity;
+                if (duplicateAware != null)
+                    duplicateAware.CheckDuplicateOnDelete();
+                base.CollectionChanged -= ObservableEntityCollectionCollectionChanged;
+                Remove(e.Entity);
+                base.CollectionChanged += ObservableEntityCollectionCollectionChanged;
             }
         }
 
@@ -162,7 +160,7 @@ namespace ObservableCollections
                 base.CollectionChanged -= ObservableEntityCollectionCollectionChanged;
                 Add(e.Entity);
                 base.CollectionChanged += ObservableEntityCollectionCollectionChanged;
-                ObserveItemChanges(e.Entity as Entity);
+                ObserveItemChanges(e.Entity);
             }
         }
 
@@ -247,8 +245,7 @@ namespace ObservableCollections
                 stream.Position = 0;
                 using (var sr = new StreamReader(stream))
                 {
-                    var output = sr.ReadToEnd();
-                    return output;
+                    return sr.ReadToEnd();
                 }
             }
         }

@@ -28,8 +28,7 @@ namespace ObservableCollections.Extensions
         /// </summary>
         public static void AcceptChanges(this Entity entity)
         {
-            IChangeTracking changeTracking = (IChangeTracking)entity;
-            changeTracking.AcceptChanges();
+            ((IChangeTracking)entity).AcceptChanges();
         }
 
         /// <summary>
@@ -46,8 +45,7 @@ namespace ObservableCollections.Extensions
                 stream.Position = 0;
                 using (var sr = new StreamReader(stream))
                 {
-                    var output = sr.ReadToEnd();
-                    return output;
+                    return sr.ReadToEnd();
                 }
             }
         }

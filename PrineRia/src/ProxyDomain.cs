@@ -11,18 +11,11 @@ namespace PrineRia
 	{
 		private OpenFileDialog openFileDialog;
 
-		public ProxyDomain()
-		{
-			var domain = AppDomain.CurrentDomain;
-			var friendlyName = AppDomain.CurrentDomain.FriendlyName;
-		}		
-
 		public Assembly GetAssembly(string path)
 		{
 			try
 			{
-				Assembly assembly = Assembly.LoadFrom(path);
-				return assembly;				
+				return Assembly.LoadFrom(path);
 			}
 			catch (Exception ex)
 			{
@@ -42,9 +35,8 @@ namespace PrineRia
 				// Loading from bytes leaves the assembly without a location, so its dependencies
 				// are not probed beside the file and reach the resolve handler instead.
 				Assembly assembly = AppDomain.CurrentDomain.Load(byteData);
-				var allTypes = new List<Type>(assembly.GetTypes());
 				var result = new List<ClassInformation>();
-				foreach(var type in allTypes)
+				foreach(var type in assembly.GetTypes())
 				{
 					// Only direct subclasses of the named Entity type are listed; deeper
 					// descendants are skipped.
@@ -61,12 +53,11 @@ namespace PrineRia
 		private Assembly CurrentDomainAssemblyResolve(object sender, ResolveEventArgs args)
 		{
 			var programFiles = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86);
-			var assemblyName = new System.Reflection.AssemblyName(args.Name).Name + ".dll";
+			var assemblyName = new AssemblyName(args.Name).Name + ".dll";
 			var fullAssemblyPath = String.Format(@"{0}\Reference Assemblies\Microsoft\Framework\Silverlight\v5.0\{1}", programFiles, assemblyName);
 			if (File.Exists(fullAssemblyPath))
 			{
-				var assembly = Assembly.LoadFrom(fullAssemblyPath);
-				return assembly;
+				return Assembly.LoadFrom(fullAssemblyPath);
 			}
 			else
 			{
@@ -79,8 +70,7 @@ namespace PrineRia
 				openFileDialog.Filter = "Library files (*.dll)|*.dll";
 				if (openFileDialog.ShowDialog() == DialogResult.OK)
 				{
-					var assembly = Assembly.LoadFrom(openFileDialog.FileName);
-					return assembly;
+					return Assembly.LoadFrom(openFileDialog.FileName);
 				}
 				// Null when the user cancels lets the runtime raise its usual load failure.
 				return null;
